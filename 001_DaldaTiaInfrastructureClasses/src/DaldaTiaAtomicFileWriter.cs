@@ -1,0 +1,34 @@
+using System;
+using System.IO;
+using System.Text;
+
+namespace DaldaTia.Infrastructure.Classes;
+
+// Writes text files through a temporary file in the destination directory.
+public static class DaldaTiaAtomicFileWriter
+{
+    public static void WriteAllText(string path, string text, Encoding encoding)
+    {
+        string directory = Path.GetDirectoryName(Path.GetFullPath(path))!;
+        string temp_path = Path.Combine(string.IsNullOrEmpty(directory) ? "." : directory,
+            $".{Path.GetFileName(path)}.{Guid.NewGuid():N}.tmp");
+
+        try
+        {
+            // The temp file sits in the destination directory, so the move stays on one volume and
+            // replaces the target in one step. A failed write leaves any existing file at path
+            // untouched.
+            File.WriteAllText(temp_path, text, encoding);
+            File.Move(temp_path, path, overwrite: true);
+        }
+        catch
+        {
+            // Clean up the partial temp file, then rethrow so the caller sees the write or move
+            // failure, not a cleanup failure.
+            try { if (File.Exists(temp_path)) { File.Delete(temp_path); } }
+            catch { /* The original error is the useful diagnosis. */ }
+
+            throw;
+        }
+    }
+}
