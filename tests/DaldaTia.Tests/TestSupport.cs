@@ -1,4 +1,6 @@
 using System.Globalization;
+using DaldaTia.Infrastructure.Settings;
+using DaldaTia.Utilities.WinUtils.ApplicationData;
 
 namespace DaldaTia.Tests;
 
@@ -37,4 +39,22 @@ public sealed class CultureScope : IDisposable
     public CultureScope(string name) => CultureInfo.CurrentCulture = CultureInfo.GetCultureInfo(name);
 
     public void Dispose() => CultureInfo.CurrentCulture = _previous;
+}
+
+/// <summary>
+/// Makes the program's Preferences with the user's local application data pointed at a temporary
+/// folder (XDG_DATA_HOME, which .NET reads on Linux). Tests that use it share the "Preferences"
+/// collection, since Preferences.Current is one per process.
+/// </summary>
+public static class TestPreferences
+{
+    public static Preferences Create(TempFolder temp)
+    {
+        Environment.SetEnvironmentVariable("XDG_DATA_HOME", temp.Path);
+        // Refuses to run where the redirect does not hold, so the real user's settings stay untouched.
+        if (!Environment.GetFolderPath(Environment.SpecialFolder.LocalApplicationData).StartsWith(temp.Path))
+            throw new InvalidOperationException("The settings location cannot be pointed at a temporary folder here.");
+
+        return new Preferences("DaldaTia", "WinUtils", DaldaTiaSettingsLocationOptions.LocalApplicationData);
+    }
 }
