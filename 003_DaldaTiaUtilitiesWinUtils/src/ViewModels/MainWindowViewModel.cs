@@ -18,7 +18,6 @@ using System.Collections.Concurrent;
 
 using Settings = DaldaTia.Utilities.WinUtils.ApplicationData.Preferences;
 
-using View = DaldaTia.Utilities.WinUtils.Views.SearchOptionsView;
 
 namespace DaldaTia.Utilities.WinUtils.ViewModels;
 
