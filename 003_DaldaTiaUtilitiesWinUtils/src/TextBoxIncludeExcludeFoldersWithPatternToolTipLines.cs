@@ -19,7 +19,7 @@ public sealed class TextBoxIncludeExcludeFoldersWithPatternToolTipLines : DaldaT
         $"{DaldaTiaConstants.TRIPLE_SPACE}[Not]Equals, [Not]StartsWith, [Not]EndsWith, [Not]Contains{DaldaTiaConstants.SINGLE_LINE}",
         $"{DaldaTiaConstants.BULLET_POINT}For example:",
         $"{DaldaTiaConstants.TRIPLE_SPACE}Equals:bin        → Includes/Excludes folders named [bin].",
-        $"{DaldaTiaConstants.TRIPLE_SPACE}NotEquals:bin     → Includes/Excludes folders NOT named [obj].",
+        $"{DaldaTiaConstants.TRIPLE_SPACE}NotEquals:bin     → Includes/Excludes folders NOT named [bin].",
         $"{DaldaTiaConstants.TRIPLE_SPACE}StartsWith:abc    → Includes/Excludes folders that begin with [abc].",
         $"{DaldaTiaConstants.TRIPLE_SPACE}NotStartsWith:abc → Includes/Excludes folders that DOES NOT begin with [abc].",
         $"{DaldaTiaConstants.TRIPLE_SPACE}EndsWith:xyz      → Includes/Excludes folders that end with [xyz].",
