@@ -46,6 +46,10 @@ public partial class DaldaTiaMainWindow : DaldaTiaBaseWindow
 
         ViewModel.LoadTreeView();
 
+        // The new tree items get their containers only at layout, so layout runs before the first
+        // container is read.
+        TreeViewExplorer.UpdateLayout();
+
         // Programmatically expand and select 1st item in TreeView.ItemContainerGenerator
         if (TreeViewExplorer.ItemContainerGenerator.ContainerFromIndex(0) is TreeViewItem item)
         {

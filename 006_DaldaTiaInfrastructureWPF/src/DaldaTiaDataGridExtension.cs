@@ -52,9 +52,9 @@ public static class DaldaTiaDataGridExtension
     public static void DistributeRemainingWidth(this DataGrid dataGrid, double width, int sharedColumnCount,
         (int Index, double Min)[] minimums)
     {
-        double remaining = width - dataGrid.Columns.Skip(sharedColumnCount).Sum(column => column.ActualWidth);
-        // Leaves room for the vertical scroll bar and the borders.
-        remaining = Math.Max(0, remaining - System.Windows.SystemParameters.VerticalScrollBarWidth - 4);
+        // The vertical scroll bar's room is kept free, so the shared columns never need a horizontal one.
+        double remaining = Math.Max(0, width - System.Windows.SystemParameters.VerticalScrollBarWidth
+            - dataGrid.Columns.Skip(sharedColumnCount).Sum(column => column.ActualWidth));
 
         foreach ((int index, double fraction) in minimums)
         {

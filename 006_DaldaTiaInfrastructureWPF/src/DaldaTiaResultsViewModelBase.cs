@@ -100,10 +100,14 @@ public abstract partial class DaldaTiaResultsViewModelBase<T> : ObservableObject
         {
             await operation(cancellation.Token, progress);
         }
-        catch (OperationCanceledException)
+        // A run replaced by a newer one ends quietly, so it cannot clear what the newer run shows.
+        catch (OperationCanceledException) when (_operationCancellation == cancellation)
         {
             StatusText = OperationCancelledStatus;
             OnOperationCancelled();
+        }
+        catch (OperationCanceledException)
+        {
         }
         finally
         {
