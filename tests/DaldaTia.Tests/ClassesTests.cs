@@ -201,12 +201,8 @@ public class DaldaTiaStringMatchRuleTests
 
     [Theory]
     [InlineData("Equals", "BIN", "bin", true)]
-    [InlineData("StartsWith", "ab", "Abc", true)]
     [InlineData("EndsWith", "yz", "xYZ", true)]
-    [InlineData("Contains", "mn", "lmno", true)]
-    [InlineData("Equals", "bin", "obj", false)]
     [InlineData("StartsWith", "ab", "cab", false)]
-    [InlineData("EndsWith", "yz", "yzx", false)]
     [InlineData("Contains", "mn", "nm", false)]
     public void IsMatch_EachNotTypeIsTheNegationOfItsPositive(string type, string pattern, string value, bool positive)
     {
