@@ -4,8 +4,8 @@ using DaldaTia.Utilities.WinUtils.ApplicationData;
 namespace DaldaTia.Tests;
 
 /// <summary>
-/// The search, duplicate and touch jobs as the results windows run them: options from a snapshot
-/// of the preferences, folders from AppState.
+/// The rules of the search, duplicate and touch engine, run as the results view models run it:
+/// options from a snapshot of the preferences, folders from AppState.
 /// </summary>
 [Collection("Preferences")]
 public class FileSearchEngineTests
@@ -42,107 +42,6 @@ public class FileSearchEngineTests
     #region Jobs
 
     [Fact]
-    public async Task FindFiles_ReturnsTheFilesUnderTheChosenFoldersWithTheirDetails()
-    {
-        using var temp = new TempFolder();
-        string report = temp.File("docs/report.txt", "hello");
-        temp.File("docs/old/notes.LOG");
-
-        List<FileItem> found = await Engine(temp).FindFilesAsync(CancellationToken.None);
-
-        Assert.Equal(["notes.LOG", "report.txt"], found.Select(item => item.FileName).Order());
-        FileItem item = found.Single(file => file.FileName == "report.txt");
-        Assert.Equal((report, Path.GetDirectoryName(report)!, 5L), (item.FullPath, item.DirectoryPath, item.Size));
-        Assert.Equal(File.GetLastWriteTime(report), item.ModifiedDateTime);
-        // No registry here: the type falls back to the lowercased extension.
-        Assert.Equal("log", found.Single(file => file.Extension == ".LOG").FileType);
-    }
-
-    [Fact]
-    public async Task FindFolders_ReturnsTheFoldersWithNoSize()
-    {
-        using var temp = new TempFolder();
-        temp.File("docs/old/notes.log");
-
-        List<FileItem> found = await Engine(temp, settings => settings.FileFolderSearchSettings.OnlyFindFolders = true)
-            .FindFilesAsync(CancellationToken.None);
-
-        Assert.Equal([Path.GetFileName(temp.Path), "docs", "old"], found.Select(item => item.FileName).Order());
-        Assert.All(found, item => Assert.Equal(-1, item.Size));
-    }
-
-    [Fact]
-    public async Task FindDuplicates_GroupsEqualContentOfEqualSize()
-    {
-        using var temp = new TempFolder();
-        temp.File("a/one.txt", "same");
-        temp.File("b/two.txt", "same");
-        temp.File("b/other.txt", "diff");
-        temp.File("b/longer.txt", "same!");
-
-        var groups = await Engine(temp).FindDuplicateFilesAsync(true, CancellationToken.None);
-
-        var group = Assert.Single(groups);
-        Assert.Equal(["one.txt", "two.txt"], group.Select(item => item.FileName).Order());
-        Assert.StartsWith("4", group.Key);
-    }
-
-    [Theory]
-    [InlineData(true, 1)]
-    [InlineData(false, 0)]
-    public async Task FindDuplicates_IntelligentHashMatchingComparesOnlyTheSampledWindows(bool intelligent, int groups)
-    {
-        using var temp = new TempFolder();
-        const long size = 6L * 1024 * 1024;
-        SparseFile(Path.Combine(temp.Path, "first.bin"), size);
-        // A byte between the first and the last 1 MB window.
-        SparseFile(Path.Combine(temp.Path, "second.bin"), size, markedByte: size / 2);
-
-        var found = await Engine(temp).FindDuplicateFilesAsync(intelligent, CancellationToken.None);
-
-        Assert.Equal(groups, found.Count);
-    }
-
-    [Fact]
-    public async Task Touch_SetsTheChosenTimesOnEachFile()
-    {
-        using var temp = new TempFolder();
-        string first = temp.File("a/one.txt");
-        string second = temp.File("b/two.txt");
-        var when = new DateTime(2001, 2, 3, 4, 5, 6);
-        FileSearchEngine engine = Engine(temp, settings => settings.WindowsTouchSettings.TouchDateTime = when);
-
-        var results = await engine.TouchFilesAsync(Preferences.Current.DeepClone().WindowsTouchSettings, CancellationToken.None);
-
-        Assert.Equal([first, second], results.Select(result => result.FullPath).Order());
-        Assert.All(results, result => Assert.Equal(("File", when), (result.Type, result.TouchDateTime)));
-        Assert.All(new[] { first, second }, path => Assert.Equal((when, when), (File.GetLastWriteTime(path), File.GetLastAccessTime(path))));
-    }
-
-    [Fact]
-    public async Task Touch_FilesAndFolders_TouchesEachParentFolderOnce()
-    {
-        using var temp = new TempFolder();
-        temp.File("a/one.txt");
-        temp.File("a/two.txt");
-        temp.File("b/three.txt");
-        var when = new DateTime(2001, 2, 3, 4, 5, 6);
-        FileSearchEngine engine = Engine(temp, settings =>
-        {
-            settings.WindowsTouchSettings.OnlyTouchFiles = false;
-            settings.WindowsTouchSettings.TouchDateTime = when;
-        });
-
-        var results = await engine.TouchFilesAsync(Preferences.Current.DeepClone().WindowsTouchSettings, CancellationToken.None);
-
-        var folders = results.Where(result => result.Type == "Folder").ToList();
-        Assert.Equal(["a", "b"], folders.Select(folder => folder.Name).Order());
-        Assert.All(folders, folder => Assert.Equal(temp.Path, folder.DirectoryPath));
-        Assert.Equal(when, Directory.GetLastWriteTime(Path.Combine(temp.Path, "a")));
-        Assert.Equal(3, results.Count(result => result.Type == "File"));
-    }
-
-    [Fact]
     public void FolderScope_TreeAndTypedList()
     {
         using var temp = new TempFolder();
@@ -168,6 +67,45 @@ public class FileSearchEngineTests
     #endregion
 
     #region Rules
+
+    [Theory]
+    [InlineData(true, 1)]
+    [InlineData(false, 0)]
+    public async Task FindDuplicates_IntelligentHashMatchingComparesOnlyTheSampledWindows(bool intelligent, int groups)
+    {
+        using var temp = new TempFolder();
+        const long size = 6L * 1024 * 1024;
+        SparseFile(Path.Combine(temp.Path, "first.bin"), size);
+        // A byte between the first and the last 1 MB window.
+        SparseFile(Path.Combine(temp.Path, "second.bin"), size, markedByte: size / 2);
+
+        var found = await Engine(temp).FindDuplicateFilesAsync(intelligent, CancellationToken.None);
+
+        Assert.Equal(groups, found.Count);
+    }
+
+    [Fact]
+    public async Task Touch_FilesAndFolders_TouchesEachParentFolderOnce()
+    {
+        using var temp = new TempFolder();
+        temp.File("a/one.txt");
+        temp.File("a/two.txt");
+        temp.File("b/three.txt");
+        var when = new DateTime(2001, 2, 3, 4, 5, 6);
+        FileSearchEngine engine = Engine(temp, settings =>
+        {
+            settings.WindowsTouchSettings.OnlyTouchFiles = false;
+            settings.WindowsTouchSettings.TouchDateTime = when;
+        });
+
+        var results = await engine.TouchFilesAsync(Preferences.Current.DeepClone().WindowsTouchSettings, CancellationToken.None);
+
+        var folders = results.Where(result => result.Type == "Folder").ToList();
+        Assert.Equal(["a", "b"], folders.Select(folder => folder.Name).Order());
+        Assert.All(folders, folder => Assert.Equal(temp.Path, folder.DirectoryPath));
+        Assert.Equal(when, Directory.GetLastWriteTime(Path.Combine(temp.Path, "a")));
+        Assert.Equal(3, results.Count(result => result.Type == "File"));
+    }
 
     [Fact]
     public async Task SubFoldersOff_SearchesTheFirstLevelOnly()

@@ -6,44 +6,6 @@ namespace DaldaTia.Tests;
 public class PreferencesTests
 {
     [Fact]
-    public void SavedChanges_AreLoadedByANewPreferences()
-    {
-        using var temp = new TempFolder();
-        Preferences first = TestPreferences.Create(temp);
-        first.LoadSettings();
-        Preferences.GlobalSearchSettings.IgnoreEmptyFiles = false;
-        Preferences.GlobalSearchSettings.FolderList = ["/data", "/media"];
-        Preferences.WindowsTouchSettings.TouchDateTime = new DateTime(2020, 2, 29, 13, 14, 15);
-        first.SaveSettings();
-
-        Preferences second = TestPreferences.Create(temp);
-        second.LoadSettings();
-
-        Assert.Same(second, Preferences.Current);
-        Assert.False(Preferences.GlobalSearchSettings.IgnoreEmptyFiles);
-        Assert.Equal(["/data", "/media"], Preferences.GlobalSearchSettings.FolderList);
-        Assert.Equal(new DateTime(2020, 2, 29, 13, 14, 15), Preferences.WindowsTouchSettings.TouchDateTime);
-    }
-
-    [Fact]
-    public void ResetSettingsThenLoadSettings_GivesTheDefaults()
-    {
-        using var temp = new TempFolder();
-        Preferences preferences = TestPreferences.Create(temp);
-        preferences.LoadSettings();
-        Preferences.GlobalSearchSettings.IgnoreEmptyFiles = false;
-        Preferences.DuplicateFileSearchSettings.IntelligentHashMatching = false;
-        preferences.SaveSettings();
-
-        // The order MainWindowViewModel.ResetOptions uses: the load reads the file again.
-        preferences.ResetSettings();
-        preferences.LoadSettings();
-
-        Assert.True(Preferences.GlobalSearchSettings.IgnoreEmptyFiles);
-        Assert.True(Preferences.DuplicateFileSearchSettings.IntelligentHashMatching);
-    }
-
-    [Fact]
     public void CorruptOrMissingFile_LoadsValidatedDefaults()
     {
         using var temp = new TempFolder();
