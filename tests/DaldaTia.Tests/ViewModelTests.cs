@@ -64,7 +64,7 @@ public class ViewModelTests
     {
         using var temp = new TempFolder();
         string report = temp.File("data/report.txt", "hello");
-        string notes = temp.File("data/old/notes.log");
+        string notes = temp.File("data/old/notes.LOG");
         temp.File("data/skip.tmp");
         MainWindowViewModel main = MainWindow(temp, temp.Folder("data"));
         main.ExcludeFilesWithExtensions = true;
