@@ -69,7 +69,7 @@ public static class DaldaTiaFileHasher
             // 10, 20 … 190 MB, 19 in all, since 200 MB would fall past the last window's start of
             // 199 MB. At 1 GB the step is about 51 MB, again 19 points. Above 100 MB the loop
             // therefore adds at most 19 points.
-            long step = Math.Max(TEN_MB, fileSize / 20);
+            long step = Math.Max(TEN_MB, fileSize / MAX_SAMPLE_POINTS);
             for (long pos = step; pos < fileSize - sampleSize; pos += step) {
                 result.Append(CHUNK_SEPARATOR);
                 result.Append(HashAtPosition(fileStream, buffer, pos));

@@ -18,6 +18,6 @@ public static class DeleteFailureMessage
         DaldaTiaConstants.DOUBLE_LINE +
         "They may be in use, read-only, or you may not have permission to delete them." +
         DaldaTiaConstants.DOUBLE_LINE +
-        DaldaTiaTruncatedListFormatter.Build(failedPaths, 20, "more");
+        DaldaTiaTruncatedListFormatter.Build(failedPaths, DaldaTiaTruncatedListFormatter.DEFAULT_MAX_LISTED, "more");
     }
 }
