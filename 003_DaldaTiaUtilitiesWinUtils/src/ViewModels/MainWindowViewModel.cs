@@ -16,8 +16,6 @@ using DaldaTia.Infrastructure.Extensions;
 using DaldaTia.Infrastructure.Constants;
 using System.Collections.Concurrent;
 
-using Settings = DaldaTia.Utilities.WinUtils.ApplicationData.Preferences;
-
 
 namespace DaldaTia.Utilities.WinUtils.ViewModels;
 
@@ -142,7 +140,7 @@ public partial class MainWindowViewModel : DaldaTiaShellViewModelBase
     public static List<string> FileSizeUnits { get; } = Enum.GetNames<DaldaTiaFileSizeUnitOptions>().ToList();
     #endregion
 
-    public FolderItem? RootFolderItem { get; private set; } = null;
+    public FolderItem? RootFolderItem { get; private set; }
 
     [ObservableProperty]
     private ObservableCollection<FolderItem> _treeViewItems = new ObservableCollection<FolderItem>();
@@ -225,67 +223,67 @@ public partial class MainWindowViewModel : DaldaTiaShellViewModelBase
 
     public void LoadSettings()
     {   
-        Settings.Current.LoadSettings();
+        Preferences.Current.LoadSettings();
 
         #region FolderSearch
         // Each exclusive pair is loaded by setting both sides explicitly. The change handlers fire
         // only when a value actually changes, so setting UseFolderTree to false when it already is
         // false would not switch UseFolderList on.
-        UseFolderTree = Settings.GlobalSearchSettings.SelectFoldersFromTree;
-        UseFolderList = !Settings.GlobalSearchSettings.SelectFoldersFromTree;
-        FolderListText = string.Join("\n", Settings.GlobalSearchSettings.FolderList);
+        UseFolderTree = Preferences.GlobalSearchSettings.SelectFoldersFromTree;
+        UseFolderList = !Preferences.GlobalSearchSettings.SelectFoldersFromTree;
+        FolderListText = string.Join("\n", Preferences.GlobalSearchSettings.FolderList);
 
-        IgnoreEmptyFiles = Settings.GlobalSearchSettings.IgnoreEmptyFiles;
-        IncludeFoldersSubFolders = Settings.GlobalSearchSettings.IncludeFoldersSubFolders;
+        IgnoreEmptyFiles = Preferences.GlobalSearchSettings.IgnoreEmptyFiles;
+        IncludeFoldersSubFolders = Preferences.GlobalSearchSettings.IncludeFoldersSubFolders;
 
-        IgnoreFilesSmallerThan = Settings.GlobalSearchSettings.IgnoreFilesSmallerThan;
-        IgnoreFilesSmallerThanSize = Settings.GlobalSearchSettings.IgnoreFilesSmallerThanSize.ToString();
-        IgnoreFilesSmallerThanUnit = Settings.GlobalSearchSettings.IgnoreFilesSmallerThanUnit;
+        IgnoreFilesSmallerThan = Preferences.GlobalSearchSettings.IgnoreFilesSmallerThan;
+        IgnoreFilesSmallerThanSize = Preferences.GlobalSearchSettings.IgnoreFilesSmallerThanSize.ToString();
+        IgnoreFilesSmallerThanUnit = Preferences.GlobalSearchSettings.IgnoreFilesSmallerThanUnit;
 
-        IgnoreFilesLargerThan = Settings.GlobalSearchSettings.IgnoreFilesLargerThan;
-        IgnoreFilesLargerThanSize = Settings.GlobalSearchSettings.IgnoreFilesLargerThanSize.ToString();
-        IgnoreFilesLargerThanUnit = Settings.GlobalSearchSettings.IgnoreFilesLargerThanUnit;
+        IgnoreFilesLargerThan = Preferences.GlobalSearchSettings.IgnoreFilesLargerThan;
+        IgnoreFilesLargerThanSize = Preferences.GlobalSearchSettings.IgnoreFilesLargerThanSize.ToString();
+        IgnoreFilesLargerThanUnit = Preferences.GlobalSearchSettings.IgnoreFilesLargerThanUnit;
 
         // As with the folder pair, both search modes are set so that exactly one ends up true
         // whatever the previous state was.
-        NormalSearch = Settings.GlobalSearchSettings.NormalSearch;
-        RegularExpressionSearch = !Settings.GlobalSearchSettings.NormalSearch;
+        NormalSearch = Preferences.GlobalSearchSettings.NormalSearch;
+        RegularExpressionSearch = !Preferences.GlobalSearchSettings.NormalSearch;
 
-        SearchFilter = Settings.GlobalSearchSettings.SearchFilter;
+        SearchFilter = Preferences.GlobalSearchSettings.SearchFilter;
 
         // Include and exclude extensions are loaded one after the other. If both were stored as
         // true, the exclude line wins because its handler clears the include flag.
-        IncludeFilesWithExtensions = Settings.GlobalSearchSettings.IncludeFilesWithExtensions;
-        IncludeFilesWithExtensionsText = string.Join("\n", Settings.GlobalSearchSettings.IncludedFileExtensions);
+        IncludeFilesWithExtensions = Preferences.GlobalSearchSettings.IncludeFilesWithExtensions;
+        IncludeFilesWithExtensionsText = string.Join("\n", Preferences.GlobalSearchSettings.IncludedFileExtensions);
 
-        ExcludeFilesWithExtensions = Settings.GlobalSearchSettings.ExcludeFilesWithExtensions;
-        ExcludeFilesWithExtensionsText = string.Join("\n", Settings.GlobalSearchSettings.ExcludedFileExtensions);
+        ExcludeFilesWithExtensions = Preferences.GlobalSearchSettings.ExcludeFilesWithExtensions;
+        ExcludeFilesWithExtensionsText = string.Join("\n", Preferences.GlobalSearchSettings.ExcludedFileExtensions);
 
         // Folder patterns follow the same order, so if both were stored as true, the exclude flag
         // ends up set and the include flag cleared.
-        IncludeFoldersWithPatterns = Settings.GlobalSearchSettings.IncludeFoldersWithPatterns;
-        IncludeFoldersWithPatternsText = string.Join("\n", Settings.GlobalSearchSettings.IncludedFolderPatterns);
-        ExcludeFoldersWithPatterns = Settings.GlobalSearchSettings.ExcludeFoldersWithPatterns;
-        ExcludeFoldersWithPatternsText = string.Join("\n", Settings.GlobalSearchSettings.ExcludedFolderPatterns);
+        IncludeFoldersWithPatterns = Preferences.GlobalSearchSettings.IncludeFoldersWithPatterns;
+        IncludeFoldersWithPatternsText = string.Join("\n", Preferences.GlobalSearchSettings.IncludedFolderPatterns);
+        ExcludeFoldersWithPatterns = Preferences.GlobalSearchSettings.ExcludeFoldersWithPatterns;
+        ExcludeFoldersWithPatternsText = string.Join("\n", Preferences.GlobalSearchSettings.ExcludedFolderPatterns);
 
-        OnlyFindFolders = Settings.FileFolderSearchSettings.OnlyFindFolders;
-        IntelligentHashMatching = Settings.DuplicateFileSearchSettings.IntelligentHashMatching;
+        OnlyFindFolders = Preferences.FileFolderSearchSettings.OnlyFindFolders;
+        IntelligentHashMatching = Preferences.DuplicateFileSearchSettings.IntelligentHashMatching;
         #endregion
 
         #region TouchFiles
 
         // Both touch scopes are set for the same reason as the folder and search-mode pairs.
-        OnlyTouchFiles = Settings.WindowsTouchSettings.OnlyTouchFiles;
-        TouchFilesAndFolders = !Settings.WindowsTouchSettings.OnlyTouchFiles;
+        OnlyTouchFiles = Preferences.WindowsTouchSettings.OnlyTouchFiles;
+        TouchFilesAndFolders = !Preferences.WindowsTouchSettings.OnlyTouchFiles;
 
-        TouchDateAccessed = Settings.WindowsTouchSettings.TouchDateAccessed;
-        TouchDateModified = Settings.WindowsTouchSettings.TouchDateModified;
-        TouchDateCreated = Settings.WindowsTouchSettings.TouchDateCreated;
-        TouchDateLastWritten = Settings.WindowsTouchSettings.TouchDateLastWritten;
+        TouchDateAccessed = Preferences.WindowsTouchSettings.TouchDateAccessed;
+        TouchDateModified = Preferences.WindowsTouchSettings.TouchDateModified;
+        TouchDateCreated = Preferences.WindowsTouchSettings.TouchDateCreated;
+        TouchDateLastWritten = Preferences.WindowsTouchSettings.TouchDateLastWritten;
 
         // The single stored value is split into a date for the date picker and a time of day for
         // the time field.
-        DateTime touchDateTime = Settings.WindowsTouchSettings.TouchDateTime;
+        DateTime touchDateTime = Preferences.WindowsTouchSettings.TouchDateTime;
         TouchDate = touchDateTime.Date;
         TouchTime = touchDateTime.TimeOfDay;
         #endregion
@@ -295,22 +293,22 @@ public partial class MainWindowViewModel : DaldaTiaShellViewModelBase
     public void SaveSettings()
     {
         #region FolderSearch
-        Settings.GlobalSearchSettings.SelectFoldersFromTree = UseFolderTree;
-        Settings.GlobalSearchSettings.FolderList = FolderListText.ToSortedDistinctLines();
+        Preferences.GlobalSearchSettings.SelectFoldersFromTree = UseFolderTree;
+        Preferences.GlobalSearchSettings.FolderList = FolderListText.ToSortedDistinctLines();
 
-        Settings.GlobalSearchSettings.IgnoreEmptyFiles = IgnoreEmptyFiles;
-        Settings.GlobalSearchSettings.IncludeFoldersSubFolders = IncludeFoldersSubFolders;
+        Preferences.GlobalSearchSettings.IgnoreEmptyFiles = IgnoreEmptyFiles;
+        Preferences.GlobalSearchSettings.IncludeFoldersSubFolders = IncludeFoldersSubFolders;
 
-        Settings.GlobalSearchSettings.IgnoreFilesSmallerThan = IgnoreFilesSmallerThan;
+        Preferences.GlobalSearchSettings.IgnoreFilesSmallerThan = IgnoreFilesSmallerThan;
         // Text that does not parse as an int, such as "abc" or "", is stored as 1 instead of the
         // typed value.
-        Settings.GlobalSearchSettings.IgnoreFilesSmallerThanSize = int.TryParse(IgnoreFilesSmallerThanSize, out int smallerThanNumeric) ? smallerThanNumeric : 1;
-        Settings.GlobalSearchSettings.IgnoreFilesSmallerThanUnit = IgnoreFilesSmallerThanUnit;
+        Preferences.GlobalSearchSettings.IgnoreFilesSmallerThanSize = int.TryParse(IgnoreFilesSmallerThanSize, out int smallerThanNumeric) ? smallerThanNumeric : 1;
+        Preferences.GlobalSearchSettings.IgnoreFilesSmallerThanUnit = IgnoreFilesSmallerThanUnit;
 
-        Settings.GlobalSearchSettings.IgnoreFilesLargerThan = IgnoreFilesLargerThan;
+        Preferences.GlobalSearchSettings.IgnoreFilesLargerThan = IgnoreFilesLargerThan;
         // Text that does not parse falls back to 1023 in the same way.
-        Settings.GlobalSearchSettings.IgnoreFilesLargerThanSize = int.TryParse(IgnoreFilesLargerThanSize, out int largerThanNumeric) ? largerThanNumeric : 1023;
-        Settings.GlobalSearchSettings.IgnoreFilesLargerThanUnit = IgnoreFilesLargerThanUnit;
+        Preferences.GlobalSearchSettings.IgnoreFilesLargerThanSize = int.TryParse(IgnoreFilesLargerThanSize, out int largerThanNumeric) ? largerThanNumeric : 1023;
+        Preferences.GlobalSearchSettings.IgnoreFilesLargerThanUnit = IgnoreFilesLargerThanUnit;
 
         // A blank filter is replaced before saving. The mode is forced back to normal search and
         // the filter to "*", and the visible options change too, not just the stored ones.
@@ -320,41 +318,41 @@ public partial class MainWindowViewModel : DaldaTiaShellViewModelBase
             SearchFilter = "*";
         }
 
-        Settings.GlobalSearchSettings.NormalSearch = NormalSearch;
-        Settings.GlobalSearchSettings.SearchFilter = SearchFilter;
+        Preferences.GlobalSearchSettings.NormalSearch = NormalSearch;
+        Preferences.GlobalSearchSettings.SearchFilter = SearchFilter;
 
-        Settings.GlobalSearchSettings.IncludeFilesWithExtensions = IncludeFilesWithExtensions;
-        Settings.GlobalSearchSettings.IncludedFileExtensions = IncludeFilesWithExtensionsText.ToSortedDistinctLines();
+        Preferences.GlobalSearchSettings.IncludeFilesWithExtensions = IncludeFilesWithExtensions;
+        Preferences.GlobalSearchSettings.IncludedFileExtensions = IncludeFilesWithExtensionsText.ToSortedDistinctLines();
 
-        Settings.GlobalSearchSettings.ExcludeFilesWithExtensions = ExcludeFilesWithExtensions;
-        Settings.GlobalSearchSettings.ExcludedFileExtensions = ExcludeFilesWithExtensionsText.ToSortedDistinctLines();
+        Preferences.GlobalSearchSettings.ExcludeFilesWithExtensions = ExcludeFilesWithExtensions;
+        Preferences.GlobalSearchSettings.ExcludedFileExtensions = ExcludeFilesWithExtensionsText.ToSortedDistinctLines();
 
 
-        Settings.GlobalSearchSettings.IncludeFoldersWithPatterns = IncludeFoldersWithPatterns;
-        Settings.GlobalSearchSettings.IncludedFolderPatterns = IncludeFoldersWithPatternsText.ToSortedDistinctLines();
+        Preferences.GlobalSearchSettings.IncludeFoldersWithPatterns = IncludeFoldersWithPatterns;
+        Preferences.GlobalSearchSettings.IncludedFolderPatterns = IncludeFoldersWithPatternsText.ToSortedDistinctLines();
 
-        Settings.GlobalSearchSettings.ExcludeFoldersWithPatterns = ExcludeFoldersWithPatterns;
-        Settings.GlobalSearchSettings.ExcludedFolderPatterns = ExcludeFoldersWithPatternsText.ToSortedDistinctLines();
+        Preferences.GlobalSearchSettings.ExcludeFoldersWithPatterns = ExcludeFoldersWithPatterns;
+        Preferences.GlobalSearchSettings.ExcludedFolderPatterns = ExcludeFoldersWithPatternsText.ToSortedDistinctLines();
 
-        Settings.FileFolderSearchSettings.OnlyFindFolders = OnlyFindFolders;
-        Settings.DuplicateFileSearchSettings.IntelligentHashMatching = IntelligentHashMatching;
+        Preferences.FileFolderSearchSettings.OnlyFindFolders = OnlyFindFolders;
+        Preferences.DuplicateFileSearchSettings.IntelligentHashMatching = IntelligentHashMatching;
         #endregion
 
         #region TouchFiles
-        Settings.WindowsTouchSettings.OnlyTouchFiles = OnlyTouchFiles;
+        Preferences.WindowsTouchSettings.OnlyTouchFiles = OnlyTouchFiles;
 
-        Settings.WindowsTouchSettings.TouchDateAccessed = TouchDateAccessed;
-        Settings.WindowsTouchSettings.TouchDateModified = TouchDateModified;
-        Settings.WindowsTouchSettings.TouchDateCreated = TouchDateCreated;
-        Settings.WindowsTouchSettings.TouchDateLastWritten = TouchDateLastWritten;
+        Preferences.WindowsTouchSettings.TouchDateAccessed = TouchDateAccessed;
+        Preferences.WindowsTouchSettings.TouchDateModified = TouchDateModified;
+        Preferences.WindowsTouchSettings.TouchDateCreated = TouchDateCreated;
+        Preferences.WindowsTouchSettings.TouchDateLastWritten = TouchDateLastWritten;
 
         // With no date chosen, the stored touch date and time are left as they were, and the
         // time-of-day setting is not saved either.
         if (TouchDate.HasValue)
-            Settings.WindowsTouchSettings.TouchDateTime = TouchDate.Value.Date.Add(TouchTime);
+            Preferences.WindowsTouchSettings.TouchDateTime = TouchDate.Value.Date.Add(TouchTime);
         #endregion
 
-        Settings.Current.SaveSettings();
+        Preferences.Current.SaveSettings();
     }
 
     public bool ValidateSearchOptions(bool validateTouchOptions = false)
@@ -498,7 +496,7 @@ public partial class MainWindowViewModel : DaldaTiaShellViewModelBase
         {
             // After a reset, the settings are reloaded so the defaults are pushed into the bound
             // properties.
-            Settings.Current.ResetSettings();
+            Preferences.Current.ResetSettings();
             LoadSettings();
         }
     }
