@@ -135,7 +135,7 @@ namespace DaldaTia.Utilities.WinUtils
         {
             string full = PathExtension.ToFullPathOrNull(folder);
             // When the path cannot be made absolute, the raw string is used as given.
-            return full == null ? folder : System.IO.Path.TrimEndingDirectorySeparator(full);
+            return full == null ? folder : Path.TrimEndingDirectorySeparator(full);
         }
 
         private void FlattenFolder(
@@ -473,13 +473,13 @@ namespace DaldaTia.Utilities.WinUtils
                         // again for later files.
                         if (!touchSettings.OnlyTouchFiles && touchedDirectories.TryAdd(file.DirectoryPath, file.DirectoryPath))
                         {
-                            DirectoryInfo fi = new DirectoryInfo(file.DirectoryPath);
+                            DirectoryInfo di = new DirectoryInfo(file.DirectoryPath);
                             if (TouchDirectory(file.DirectoryPath, touchSettings, touchDateTime))
                                 results.Add(new TouchResultItem
                                 {
                                     FullPath = file.DirectoryPath,
-                                    Name = fi.Name,
-                                    DirectoryPath = fi.Parent?.FullName ?? string.Empty,
+                                    Name = di.Name,
+                                    DirectoryPath = di.Parent?.FullName ?? string.Empty,
                                     Type = "Folder",
                                     TouchDateTime = touchDateTime
                                 });

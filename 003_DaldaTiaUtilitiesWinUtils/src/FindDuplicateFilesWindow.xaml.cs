@@ -11,6 +11,7 @@ using DaldaTia.Infrastructure.WPF.Services;
 using DaldaTia.Utilities.WinUtils.ViewModels;
 using CommunityToolkit.Mvvm.ComponentModel;
 using System.Collections.Concurrent;
+using System.Collections.ObjectModel;
 using System.Collections.Generic;
 using System.Linq;
 using System.IO;
@@ -66,7 +67,7 @@ public partial class FindDuplicateFilesWindow : DaldaTiaBaseWindow
     /// Groups rows by CheckSum so each duplicate set shows under one header; adding the description
     /// to a reused default view would stack a second grouping.
     /// </summary>
-    private void SetupGroupedView(System.Collections.ObjectModel.ObservableCollection<FileItem> collection)
+    private void SetupGroupedView(ObservableCollection<FileItem> collection)
     {
         ICollectionView view = CollectionViewSource.GetDefaultView(collection);
         view.GroupDescriptions.Add(new PropertyGroupDescription(nameof(FileItem.CheckSum)));
@@ -80,7 +81,7 @@ public partial class FindDuplicateFilesWindow : DaldaTiaBaseWindow
     private void InitializeEmptyGroupedGrid()
     {
         // Create empty collection with proper categorization
-        var emptyCollection = new System.Collections.ObjectModel.ObservableCollection<FileItem>
+        var emptyCollection = new ObservableCollection<FileItem>
         {
             new FileItem { CheckSum = string.Empty }
         };
@@ -192,7 +193,7 @@ public partial class FindDuplicateFilesWindow : DaldaTiaBaseWindow
             if (ViewModel.IsDeleting) return;
             
             // Copies the selection first, since deleting changes SelectedItems while it is read.
-            var itemsToDelete = new System.Collections.Generic.List<FileItem>();
+            var itemsToDelete = new List<FileItem>();
             itemsToDelete.AddRange(DataGridResults.SelectedItems.Cast<FileItem>());
             await ViewModel.DeleteSelectedFilesAsync(itemsToDelete);
         }
@@ -208,7 +209,7 @@ public partial class FindDuplicateFilesWindow : DaldaTiaBaseWindow
     {
         if (ViewModel.IsDeleting) return;
         
-        var itemsToDelete = new System.Collections.Generic.List<FileItem>();
+        var itemsToDelete = new List<FileItem>();
         itemsToDelete.AddRange(DataGridResults.SelectedItems.Cast<FileItem>());
         await ViewModel.DeleteSelectedFilesAsync(itemsToDelete);
     }
@@ -241,7 +242,7 @@ public partial class FindDuplicateFilesWindow : DaldaTiaBaseWindow
     /// Status text is saved and put back in finally, so a cancelled or failed selection does not
     /// leave the progress message showing.
     /// </summary>
-    private async Task SelectItemsInBatchesAsync(System.Collections.Generic.IList<FileItem> items)
+    private async Task SelectItemsInBatchesAsync(IList<FileItem> items)
     {
         var cts = ViewModel.BeginSelection();
         var savedStatus = ViewModel.StatusText;

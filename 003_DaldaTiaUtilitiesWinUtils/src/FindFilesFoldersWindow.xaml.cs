@@ -58,7 +58,7 @@ public partial class FindFilesFoldersWindow : DaldaTiaBaseWindow
         if (ViewModel.IsDeleting) return;
         
         // Copies the selection before deleting, because removing rows changes SelectedItems.
-        var itemsToDelete = new System.Collections.Generic.List<FileItem>();
+        var itemsToDelete = new List<FileItem>();
         itemsToDelete.AddRange(DataGridResults.SelectedItems.Cast<FileItem>());
         await ViewModel.DeleteSelectedFilesAsync(itemsToDelete);
     }
@@ -82,7 +82,7 @@ public partial class FindFilesFoldersWindow : DaldaTiaBaseWindow
             // Key stays handled even when ignored, so the grid does not remove rows by itself.
             if (ViewModel.IsDeleting) return;
             
-            var itemsToDelete = new System.Collections.Generic.List<FileItem>();
+            var itemsToDelete = new List<FileItem>();
             itemsToDelete.AddRange(DataGridResults.SelectedItems.Cast<FileItem>());
             await ViewModel.DeleteSelectedFilesAsync(itemsToDelete);
         }
@@ -92,7 +92,7 @@ public partial class FindFilesFoldersWindow : DaldaTiaBaseWindow
     /// Holds the cancel token from BeginSelection and always calls EndSelection, even when the
     /// selection is cancelled or fails.
     /// </summary>
-    private async Task SelectItemsInBatchesAsync(System.Collections.Generic.IList<FileItem> items)
+    private async Task SelectItemsInBatchesAsync(IList<FileItem> items)
     {
         var cts = ViewModel.BeginSelection();
         var savedStatus = ViewModel.StatusText;

@@ -22,7 +22,7 @@ namespace DaldaTia.Utilities.WinUtils.ViewModels
         /// </summary>
         public List<IGrouping<string, FileItem>> DuplicateGroups { get; private set; } = new();
 
-        private readonly DaldaTia.Utilities.WinUtils.ApplicationData.Settings _currentSettings;
+        private readonly Settings _currentSettings;
         private readonly ConcurrentDictionary<string, string> _firstLevelFolders;
 
         public FindDuplicateFilesViewModel(
@@ -84,9 +84,9 @@ namespace DaldaTia.Utilities.WinUtils.ViewModels
             var rows = duplicateGroups.SelectMany(group => group).ToList();
             var groupBoundaries = new List<int>(duplicateGroups.Count);
             var runningTotal = 0;
-            foreach (var tempGroup in duplicateGroups)
+            foreach (var group in duplicateGroups)
             {
-                runningTotal += tempGroup.Count();
+                runningTotal += group.Count();
                 groupBoundaries.Add(runningTotal);
             }
             var totalGroups = duplicateGroups.Count;

@@ -17,7 +17,7 @@ namespace DaldaTia.Utilities.WinUtils.ViewModels
 
         public string SearchAgainButtonText { get; }
 
-        private readonly DaldaTia.Utilities.WinUtils.ApplicationData.Settings _currentSettings;
+        private readonly Settings _currentSettings;
         private readonly ConcurrentDictionary<string, string> _firstLevelFolders;
 
         public FindFilesFoldersViewModel(
