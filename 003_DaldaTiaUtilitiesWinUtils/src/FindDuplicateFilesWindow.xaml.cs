@@ -133,10 +133,9 @@ public partial class FindDuplicateFilesWindow : DaldaTiaBaseWindow
     private void DataGridResults_PreviewMouseLeftButtonDown(object sender, MouseButtonEventArgs e)
     {
         // Check if the click originated from a group header
-        object originalSource = e.OriginalSource;
         // Walks up from the click target but stops at a row, so clicks on data rows keep normal
         // selection and only header clicks select a group.
-        GroupItem? groupContainer = FindAncestorStoppingAt<GroupItem, DataGridRow>(originalSource);
+        GroupItem? groupContainer = FindAncestorStoppingAt<GroupItem, DataGridRow>(e.OriginalSource);
         
         if (groupContainer?.DataContext is CollectionViewGroup groupItem)
         {
