@@ -96,7 +96,7 @@ public partial class FindDuplicateFilesWindow : DaldaTiaBaseWindow
         emptyCollection.Clear();
     }
 
-    private void DataGridResults_Sorting(object sender, DataGridSortingEventArgs? e)
+    private void DataGridResults_Sorting(object sender, DataGridSortingEventArgs e)
     {
         // The default sort would reorder rows inside the grouped view; sorting is done in the view
         // model instead.

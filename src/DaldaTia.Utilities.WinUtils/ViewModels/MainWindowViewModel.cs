@@ -1,12 +1,7 @@
 using CommunityToolkit.Mvvm.ComponentModel;
 using CommunityToolkit.Mvvm.Input;
-
-
 using DaldaTia.Infrastructure.WPF.Services;
-
-
 using DaldaTia.Utilities.WinUtils.ApplicationData;
-
 using DaldaTia.Infrastructure.WPF;
 using DaldaTia.Infrastructure.Classes;
 using System.Collections.ObjectModel;
@@ -15,7 +10,6 @@ using System.IO;
 using DaldaTia.Infrastructure.Extensions;
 using DaldaTia.Infrastructure.Constants;
 using System.Collections.Concurrent;
-
 
 namespace DaldaTia.Utilities.WinUtils.ViewModels;
 
